@@ -962,7 +962,7 @@ namespace Jewels
                 spriteBatch.Draw( bonusBarTexture,
                                     new Rectangle( (int)topLeft.X + 1, (int)topLeft.Y + (tileSize * Board.BOARD_SIZE) + 8, barLength, 17 ),
                                     new Rectangle( 0, 0, barLength, 21 ),
-                                    new Color( 255, 255, 255, (byte)( 255f * bonusFlashAlpha ) ) );
+                                    new Color( 255, 255, 255, (int)( 255f * bonusFlashAlpha ) ) );
 
                 spriteBatch.End( );
             }

@@ -24,7 +24,7 @@ namespace Jewels
             : base(game)
         {
             parentGame = game;
-            content = new ContentManager(game.Services, Game.CONTENT_DIR);
+            content = new ContentManager(game.Services, Jewels.Game.CONTENT_DIR);
         }
 
         protected override void LoadContent()

@@ -188,7 +188,7 @@ namespace Jewels
             graphics.IsFullScreen = configManager.GetBooleanValue("fullscreen");
             graphics.ApplyChanges();
             Window.AllowUserResizing = true;
-            Window.ClientSizeChanged += new EventHandler(WindowResized);
+            Window.ClientSizeChanged += new EventHandler<EventArgs>(WindowResized);
 
             content = new ContentManager(Services, CONTENT_DIR);
 
@@ -696,7 +696,7 @@ namespace Jewels
                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, spriteScale);
                 // The dim overlay uses virtual coordinates, so it covers only the 800x550 area.
                 // The bars are already black.
-                spriteBatch.Draw(fillTexture, new Rectangle(0, 0, SCREEN_W, SCREEN_H), new Color(0, 0, 0, (byte)128));
+                spriteBatch.Draw(fillTexture, new Rectangle(0, 0, SCREEN_W, SCREEN_H), new Color(0, 0, 0, 128));
                 DrawOutlinedText(spriteBatch, bigFont, "Game Paused", new Vector2(50, 50), Color.White, Color.Black, 2);
                 spriteBatch.End();
             }
@@ -762,8 +762,8 @@ namespace Jewels
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, spriteScale);
             DrawRoundedBox(new Rectangle(200, 282, 400, 90), new Color(BorderColor.R, BorderColor.G, BorderColor.B, (byte)(64 * logoAnim)));
 
-            DrawOutlinedText(spriteBatch, bigFont, "Click To Begin", pos, new Color((byte)240, 250, 255, (byte)(255 * logoAnim)),
-                new Color(0, 0, 0, (byte)(64 * logoAnim)), 4);
+            DrawOutlinedText(spriteBatch, bigFont, "Click To Begin", pos, new Color(240, 250, 255, (int)(255 * logoAnim)),
+                new Color(0, 0, 0, (int)(64 * logoAnim)), 4);
 
             DrawOutlinedText(spriteBatch, smallFont, "http://www.gamestudio.example", new Vector2(10, 500), new Color(255, 255, 200), new Color(0, 0, 0, 64), 2);
             DrawOutlinedText(spriteBatch, smallFont, "Copyright © 2007, 2008, Jane Doe", new Vector2(10, 525), new Color(200, 230, 255), new Color(0, 0, 0, 64), 2);
@@ -1331,7 +1331,7 @@ namespace Jewels
                 previousWindowWidth = graphics.GraphicsDevice.Viewport.Width;
                 previousWindowHeight = graphics.GraphicsDevice.Viewport.Height;
 
-                GraphicsAdapter ga = graphics.GraphicsDevice.CreationParameters.Adapter;
+                GraphicsAdapter ga = graphics.GraphicsDevice.Adapter;
 
                 // Fullscreen uses the desktop's current display mode, which avoids a mode switch.
                 graphics.PreferredBackBufferWidth = ga.CurrentDisplayMode.Width;

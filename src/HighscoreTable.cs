@@ -54,7 +54,7 @@ namespace Jewels
     {
       scrollAmount = 1.0f;
       // Starts fully below the screen (scaled base height), matching scrollAmount 1.
-      offset.Y = Game.BaseHeight * game.SpriteScale.M22;
+      offset.Y = Jewels.Game.SCREEN_H * game.SpriteScale.M22;
       scrolling = ScrollDirection.DONT_SCROLL;
       acceptingInput = false;
       lastName = "";
@@ -251,7 +251,7 @@ namespace Jewels
             newAddition += '-';
           if (KeyPressed(Keys.Multiply))
             newAddition += '*';
-          if (KeyPressed(Keys.Oem102))
+          if (KeyPressed(Keys.OemBackslash))
             newAddition += '\\';
           if (KeyPressed(Keys.OemOpenBrackets))
             newAddition += '(';
@@ -435,7 +435,7 @@ namespace Jewels
           scrollAmount = 0.0f;
           scrolling = ScrollDirection.DONT_SCROLL;
         }
-        offset.Y = MathHelper.SmoothStep(0.0f, Game.BaseHeight * game.SpriteScale.M22,
+        offset.Y = MathHelper.SmoothStep(0.0f, Jewels.Game.SCREEN_H * game.SpriteScale.M22,
           scrollAmount);
       }
       // scroll table out of view
@@ -449,7 +449,7 @@ namespace Jewels
           Visible = false;
           scrolling = ScrollDirection.DONT_SCROLL;
         }
-        offset.Y = MathHelper.SmoothStep(0.0f, Game.BaseHeight * game.SpriteScale.M22,
+        offset.Y = MathHelper.SmoothStep(0.0f, Jewels.Game.SCREEN_H * game.SpriteScale.M22,
           scrollAmount);
       }
       oldKeyState = keyState;
@@ -461,7 +461,7 @@ namespace Jewels
     {
       // Skips drawing when the table is fully off-screen, unless the name entry box still has to
       // be shown.
-      if (offset.Y >= Game.BaseHeight * game.SpriteScale.M22 &&
+      if (offset.Y >= Jewels.Game.SCREEN_H * game.SpriteScale.M22 &&
         acceptingInput == false)
         return;
 
@@ -474,11 +474,11 @@ namespace Jewels
       borderColor = game.BorderColor;
 
       // draw background
-      if (offset.Y < Game.BaseHeight * game.SpriteScale.M22)
+      if (offset.Y < Jewels.Game.SCREEN_H * game.SpriteScale.M22)
       {
         // The letterbox bar is added on the axis that has it, so the table lines up with the
         // centred play area.
-        if (game.IsLetterBoxed == Game.LetterBox.VERTICAL)
+        if (game.IsLetterBoxed == Jewels.Game.LetterBox.VERTICAL)
           scale.Translation = new Vector3(offset.X, offset.Y +
             game.LetterBoxSize, 0.0f);
         else
@@ -488,8 +488,8 @@ namespace Jewels
           SpriteSortMode.Deferred, SaveStateMode.None, scale);
         // draw logo
         spriteBatch.Draw(game.LogoTexture, new Vector2(
-          Game.BaseWidth / 2 - game.LogoTexture.Width / 2,
-          Game.BaseHeight / 2 - game.LogoTexture.Height / 2), new Color(128, 128,
+          Jewels.Game.SCREEN_W / 2 - game.LogoTexture.Width / 2,
+          Jewels.Game.SCREEN_H / 2 - game.LogoTexture.Height / 2), new Color(128, 128,
           128, 90));
         // draw outer border
         game.DrawRoundedBox(new Rectangle(30, 30, 740, 500), borderColor);
@@ -534,7 +534,7 @@ namespace Jewels
               spriteBatch.Draw(game.FillTexture,
                 new Rectangle((int)drawPos.X - 12, (int)drawPos.Y - 2, 734, 30),
                 new Rectangle(32, 16, 64, 64), new Color(borderColor.R, borderColor.G,
-                  borderColor.B, 100));
+                  borderColor.B, (byte)100));
             }
 
             // draw number
@@ -584,7 +584,7 @@ namespace Jewels
 
           if (!mouseOnButton)
             game.DrawRoundedBox(buttonRect,
-              new Color(borderColor.R, borderColor.G, borderColor.B, 200));
+              new Color(borderColor.R, borderColor.G, borderColor.B, (byte)200));
           else
             game.DrawRoundedBoxHilight(buttonRect, Color.White);
 
@@ -609,7 +609,7 @@ namespace Jewels
       {
         // The name box uses only the letterbox translation, without offset.Y, so it stays still
         // while the table slides.
-        if (game.IsLetterBoxed == Game.LetterBox.VERTICAL)
+        if (game.IsLetterBoxed == Jewels.Game.LetterBox.VERTICAL)
           scale.Translation = new Vector3(0, (float)game.LetterBoxSize, 0.0f);
         else
           scale.Translation = new Vector3((float)game.LetterBoxSize, 0, 0.0f);
@@ -634,7 +634,7 @@ namespace Jewels
           topPos + new Vector2(-textSize.X / 2, -90),
           new Color(borderColor.R, borderColor.G,
             borderColor.B, colorComponent),
-            new Color(0, 0, 0, (byte)((float)colorComponent / 4)), 1);
+            new Color(0, 0, 0, (int)((float)colorComponent / 4)), 1);
 
         text = "Please enter your name";
         textSize = game.BigFont.MeasureString(text);
@@ -642,7 +642,7 @@ namespace Jewels
           topPos + new Vector2(-textSize.X / 2, -60),
           new Color(borderColor.R, borderColor.G,
             borderColor.B, colorComponent),
-            new Color(0, 0, 0, (byte)((float)colorComponent / 8)), 3);
+            new Color(0, 0, 0, (int)((float)colorComponent / 8)), 3);
 
         // draw the name and editing area
         alphaRect = Rectangle.Empty;
@@ -650,15 +650,15 @@ namespace Jewels
         alphaRect.Y = (int)topPos.Y + 10;
         alphaRect.Width = 530;
         alphaRect.Height = 50;
-        game.DrawRoundedBox(alphaRect, new Color(255, 255, 255, colorComponent));
+        game.DrawRoundedBox(alphaRect, new Color(255, 255, 255, (int)colorComponent));
         spriteBatch.DrawString(game.NormalFont, newName,
           topPos + new Vector2(-230, 28),
-          new Color(255, 255, 255, colorComponent));
+          new Color(255, 255, 255, (int)colorComponent));
         float nameWidth = game.NormalFont.MeasureString(newName).X;
         // The cursor bar sits 2 pixels to the right of the measured name width.
         spriteBatch.Draw(game.FillTexture,
           new Rectangle((int)(topPos.X - 230 + nameWidth + 2),
-          (int)topPos.Y + 28, 10, 28), new Color(255, 255, 255, colorComponent));
+          (int)topPos.Y + 28, 10, 28), new Color(255, 255, 255, (int)colorComponent));
         spriteBatch.End();
       }
       #endregion
@@ -672,7 +672,7 @@ namespace Jewels
       {
         // Counts as visible until it is within one base-pixel row of fully off-screen, so easing
         // that stops just short of the edge still reads as hidden.
-        return offset.Y < (Game.BaseHeight - 1) * game.SpriteScale.M22 &&
+        return offset.Y < (Jewels.Game.SCREEN_H - 1) * game.SpriteScale.M22 &&
           Visible;
       }
     }

@@ -130,7 +130,7 @@ namespace Jewels
 
             // Define text colors
             Color hilightTextColor = (isActive) ? new Color(255, 255, 255, 255) : new Color(255, 255, 255, 64);
-            Color borderTextColor =  (isActive) ? game.BorderColor : new Color(game.BorderColor.R, game.BorderColor.G, game.BorderColor.B, 128);
+            Color borderTextColor =  (isActive) ? game.BorderColor : new Color(game.BorderColor.R, game.BorderColor.G, game.BorderColor.B, (byte)128);
 
             // Iterate over all the menu item controls and draw them:
             int itemCount = 0; // Used to offset the text wave effect

@@ -126,7 +126,7 @@ namespace Jewels
         public void LoadContent(ContentManager content)
         {
             optionsTexture = content.Load<Texture2D>("options");
-            Game.FixTransparentColor(optionsTexture, Color.Black);
+            Jewels.Game.FixTransparentColor(optionsTexture, Color.Black);
         }
 
         public override void Update(GameTime gameTime)

@@ -299,7 +299,7 @@ namespace Jewels
 					//Draw a box around the button
 					if (selectedButton != i)					
 						parentGame.DrawRoundedBox(butRect, 
-							new Color(parentGame.BorderColor.R, parentGame.BorderColor.G, parentGame.BorderColor.B, 128));					
+							new Color(parentGame.BorderColor.R, parentGame.BorderColor.G, parentGame.BorderColor.B, (byte)128));					
 					else
 						parentGame.DrawRoundedBoxHilight(butRect, Color.White);
 
