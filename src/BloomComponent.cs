@@ -95,13 +95,13 @@ namespace Jewels
             SetBlurEffectParameters(0, 1.0f / renderTarget1.Height);
             DrawFullscreenQuad(renderTarget2, renderTarget1, gaussianBlurEffect);
 
-            // Pass 4: mix the bloom with the scene, which the combine shader reads from texture 1.
+            // Pass 4: mix the bloom with the scene.
             EffectParameterCollection parameters = bloomCombineEffect.Parameters;
             parameters["BloomIntensity"].SetValue(settings.BloomIntensity);
             parameters["BaseIntensity"].SetValue(settings.BaseIntensity);
             parameters["BloomSaturation"].SetValue(settings.BloomSaturation);
             parameters["BaseSaturation"].SetValue(settings.BaseSaturation);
-            GraphicsDevice.Textures[1] = resolveTarget;
+            parameters["BaseTexture"].SetValue(resolveTarget);
             DrawFullscreenQuad(renderTarget1, null, bloomCombineEffect);
         }
 

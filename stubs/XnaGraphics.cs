@@ -50,9 +50,17 @@ namespace Microsoft.Xna.Framework.Graphics
             spriteBatch.Begin(sortMode, openBlend, null, null, null, null, transformMatrix);
         }
 
+        /// <summary>
+        /// XNA 3.1 effects sample the textures set on the device's stages; MonoGame's sample
+        /// their texture parameters, so the stages are handed on to those, in order.
+        /// </summary>
         public static void Begin(this Effect effect)
         {
             currentEffect = effect;
+            int stage = 0;
+            foreach (EffectParameter parameter in effect.Parameters)
+                if (parameter.ParameterType == EffectParameterType.Texture2D)
+                    parameter.SetValue(effect.GraphicsDevice.Textures[stage++]);
         }
 
         public static void End(this Effect effect)
