@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Jewels.Tests
+{
+    /// <summary>
+    /// Runs the real Game the way Program does, in a fresh working folder, but one frame at a
+    /// time: each step hands the window's events to MonoGame and then ticks the game. Keys are
+    /// put where MonoGame's own key events put them; the mouse is the X server's, moved and
+    /// clicked with xdotool.
+    /// </summary>
+    public sealed class GameDriver : IDisposable
+    {
+        static readonly Assembly monoGame = typeof(Microsoft.Xna.Framework.Game).Assembly;
+        static readonly BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        public readonly Game Game;
+        public readonly string Folder;
+        readonly object platform;
+        readonly MethodInfo pumpEvents;
+        readonly List<Keys> keys;
+        readonly string oldFolder = Environment.CurrentDirectory;
+
+        public GameDriver(Action<string> prepareFolder = null)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "jewels-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            prepareFolder?.Invoke(Folder);
+            Environment.CurrentDirectory = Folder;
+
+            Game = new Game();
+            platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", any).GetValue(Game);
+            pumpEvents = platform.GetType().GetMethod("SdlRunLoop", any);
+            keys = (List<Keys>)typeof(Keyboard).GetField("_keys", any).GetValue(null);
+            keys.Clear();
+
+            typeof(Microsoft.Xna.Framework.Game).GetMethod("DoInitialize", any).Invoke(Game, null);
+            Delegate show = (Delegate)monoGame.GetType("Sdl+Window").GetField("Show", any).GetValue(null);
+            show.DynamicInvoke(Game.Window.Handle);
+            Step(3);
+        }
+
+        /// <summary>Runs frames, each at least the given number of milliseconds long.</summary>
+        public void Step(int frames = 1, int frameMs = 0)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                if (frameMs > 0)
+                    Thread.Sleep(frameMs);
+                pumpEvents.Invoke(platform, null);
+                Game.Tick();
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds; fails after the given count.</summary>
+        public void StepUntil(Func<bool> condition, int maxFrames = 600, int frameMs = 10)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+                Step(1, frameMs);
+            Xunit.Assert.True(condition(), "the game did not reach the expected state");
+        }
+
+        /// <summary>Holds a key for a few frames, then lets it go for a few.</summary>
+        public void Press(Keys key)
+        {
+            keys.Add(key);
+            Step(3, 10);
+            keys.Remove(key);
+            Step(3, 10);
+        }
+
+        public void Hold(Keys key) { keys.Add(key); }
+
+        public void Release(Keys key) { keys.Remove(key); }
+
+        /// <summary>Moves the pointer to a point of the 800x550 virtual screen.</summary>
+        public void MoveTo(float x, float y)
+        {
+            Matrix m = Game.SpriteScale;
+            Rectangle window = Game.Window.ClientBounds;
+            int sx = window.X + (int)(x * m.M11 + m.Translation.X);
+            int sy = window.Y + (int)(y * m.M22 + m.Translation.Y);
+            XDoTool("mousemove " + sx + " " + sy);
+            Step(2, 10);
+        }
+
+        /// <summary>Presses the left button for a few frames, then lets it go.</summary>
+        public void Click(float x, float y)
+        {
+            MoveTo(x, y);
+            XDoTool("mousedown 1");
+            Step(3, 10);
+            XDoTool("mouseup 1");
+            Step(3, 10);
+        }
+
+        static void XDoTool(string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+                p.WaitForExit();
+        }
+
+        public T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, any).GetValue(owner);
+        }
+
+        public void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, any).SetValue(owner, value);
+        }
+
+        public void Dispose()
+        {
+            keys.Clear();
+            Game.Dispose();
+            // Disposing a game shuts OpenAL down but leaves the sound system marked as set up;
+            // marked afresh, the next game's sounds bring it up again.
+            FieldInfo state = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", any);
+            state.SetValue(null, Enum.Parse(state.FieldType, "NotInitialized"));
+            Environment.CurrentDirectory = oldFolder;
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
