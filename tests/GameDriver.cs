@@ -27,6 +27,10 @@ namespace Jewels.Tests
         readonly object platform;
         readonly MethodInfo pumpEvents;
         readonly List<Keys> keys;
+        readonly FieldInfo exiting;
+
+        /// <summary>True once the game has asked to exit and, as in Game.Run, EndRun has run.</summary>
+        public bool Ended { get; private set; }
         readonly string oldFolder = Environment.CurrentDirectory;
 
         public GameDriver(Action<string> prepareFolder = null)
@@ -39,6 +43,7 @@ namespace Jewels.Tests
             Game = new Game();
             platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", any).GetValue(Game);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", any);
+            exiting = platform.GetType().GetField("_isExiting", any);
             keys = (List<Keys>)typeof(Keyboard).GetField("_keys", any).GetValue(null);
             keys.Clear();
 
@@ -57,6 +62,12 @@ namespace Jewels.Tests
                     Thread.Sleep(frameMs);
                 pumpEvents.Invoke(platform, null);
                 Game.Tick();
+                if ((int)exiting.GetValue(platform) > 0)
+                {
+                    typeof(Microsoft.Xna.Framework.Game).GetMethod("EndRun", any).Invoke(Game, null);
+                    Ended = true;
+                    return;
+                }
             }
         }
 
@@ -66,6 +77,15 @@ namespace Jewels.Tests
             for (int i = 0; i < maxFrames && !condition(); i++)
                 Step(1, frameMs);
             Xunit.Assert.True(condition(), "the game did not reach the expected state");
+        }
+
+        /// <summary>Leaves the title screen and waits until the board has slid in and settled.</summary>
+        public Board StartPlay()
+        {
+            Press(Keys.Enter);
+            Board board = Game.PlayBoard;
+            StepUntil(() => board.TopLeft.X >= 10 && board.CurrentlyMovingJewels == 0);
+            return board;
         }
 
         /// <summary>Holds a key for a few frames, then lets it go for a few.</summary>
@@ -85,11 +105,47 @@ namespace Jewels.Tests
         public void MoveTo(float x, float y)
         {
             Matrix m = Game.SpriteScale;
+            MoveToWindow((int)(x * m.M11 + m.Translation.X), (int)(y * m.M22 + m.Translation.Y));
+        }
+
+        /// <summary>Moves the pointer to a pixel of the window.</summary>
+        public void MoveToWindow(int x, int y)
+        {
             Rectangle window = Game.Window.ClientBounds;
-            int sx = window.X + (int)(x * m.M11 + m.Translation.X);
-            int sy = window.Y + (int)(y * m.M22 + m.Translation.Y);
-            XDoTool("mousemove " + sx + " " + sy);
+            XDoTool("mousemove " + (window.X + x) + " " + (window.Y + y));
             Step(2, 10);
+        }
+
+        /// <summary>Swaps two board cells by clicking one, then the other.</summary>
+        public void ClickSwap(Board board, int ax, int ay, int bx, int by)
+        {
+            int t = board.TileSize;
+            Click(board.TopLeft.X + ax * t + t / 2, board.TopLeft.Y + ay * t + t / 2);
+            Click(board.TopLeft.X + bx * t + t / 2, board.TopLeft.Y + by * t + t / 2);
+        }
+
+        /// <summary>Clicks a button of the open message dialog, laid out as the dialog lays it.</summary>
+        public void ClickDialogButton(int index)
+        {
+            MessageDialog dialog = Game.GameMessageDialog;
+            List<int> widths = Field<List<int>>(dialog, "buttonWidths");
+            int spacing = Field<int>(dialog, "buttonSpacing");
+            Rectangle rect = dialog.DialogRect;
+            float x = rect.X + (rect.Width / 2 - Field<int>(dialog, "totalButtonWidth") / 2);
+            for (int i = 0; i < index; i++)
+                x += widths[i] + spacing;
+            Click(x + widths[index] / 2, rect.Y + rect.Height - 50);
+        }
+
+        /// <summary>The colours of a part of the last frame, given in virtual screen pixels.</summary>
+        public Color[] Pixels(Rectangle area)
+        {
+            Matrix m = Game.SpriteScale;
+            Rectangle r = new Rectangle((int)(area.X * m.M11 + m.Translation.X), (int)(area.Y * m.M22 + m.Translation.Y),
+                (int)(area.Width * m.M11), (int)(area.Height * m.M22));
+            Color[] data = new Color[r.Width * r.Height];
+            Game.GraphicsDevice.GetBackBufferData(r, data, 0, data.Length);
+            return data;
         }
 
         /// <summary>Presses the left button for a few frames, then lets it go.</summary>
