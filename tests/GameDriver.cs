@@ -29,7 +29,8 @@ namespace Jewels.Tests
         readonly List<Keys> keys;
         readonly FieldInfo exiting;
 
-        /// <summary>True once the game has asked to exit and, as in Game.Run, EndRun has run.</summary>
+        /// <summary>True once the game has asked to exit: MonoGame has then run EndRun and
+        /// unloaded the content, and Game.Run would leave its loop.</summary>
         public bool Ended { get; private set; }
         readonly string oldFolder = Environment.CurrentDirectory;
 
@@ -56,18 +57,13 @@ namespace Jewels.Tests
         /// <summary>Runs frames, each at least the given number of milliseconds long.</summary>
         public void Step(int frames = 1, int frameMs = 0)
         {
-            for (int i = 0; i < frames; i++)
+            for (int i = 0; i < frames && !Ended; i++)
             {
                 if (frameMs > 0)
                     Thread.Sleep(frameMs);
                 pumpEvents.Invoke(platform, null);
                 Game.Tick();
-                if ((int)exiting.GetValue(platform) > 0)
-                {
-                    typeof(Microsoft.Xna.Framework.Game).GetMethod("EndRun", any).Invoke(Game, null);
-                    Ended = true;
-                    return;
-                }
+                Ended = (int)exiting.GetValue(platform) > 0;
             }
         }
 
@@ -158,10 +154,21 @@ namespace Jewels.Tests
             Step(3, 10);
         }
 
-        static void XDoTool(string arguments)
+        /// <summary>Resizes the game's window as a user would.</summary>
+        public void ResizeWindow(int width, int height)
         {
-            using (Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+            string window = XDoTool("search --pid " + Environment.ProcessId).Split('\n')[0];
+            XDoTool("windowsize " + window + " " + width + " " + height);
+        }
+
+        static string XDoTool(string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
+                return output;
+            }
         }
 
         public T Field<T>(object owner, string name)
@@ -177,11 +184,18 @@ namespace Jewels.Tests
         public void Dispose()
         {
             keys.Clear();
+            // The game leaves its wave bank to the finalizer, which would free the sounds' OpenAL
+            // buffers by number in the next game's sound system; freed now, they go with this one.
+            Field<IDisposable>(Game, "waveBank").Dispose();
             Game.Dispose();
-            // Disposing a game shuts OpenAL down but leaves the sound system marked as set up;
-            // marked afresh, the next game's sounds bring it up again.
+            // Disposing a game shuts OpenAL down but leaves the sound system marked as set up,
+            // with its pool of instances whose sources died with it; cleared, the next game's
+            // sounds bring OpenAL up again.
             FieldInfo state = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", any);
             state.SetValue(null, Enum.Parse(state.FieldType, "NotInitialized"));
+            Type pool = monoGame.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
+            foreach (string list in new[] { "_playingInstances", "_pooledInstances" })
+                ((System.Collections.IList)pool.GetField(list, any).GetValue(null)).Clear();
             Environment.CurrentDirectory = oldFolder;
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
