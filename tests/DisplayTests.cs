@@ -119,6 +119,30 @@ namespace Jewels.Tests
         }
 
         [Fact]
+        public void CreditsDistortTheScreenAsThePhaseMoves()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                driver.StartPlay();
+                driver.MoveToWindow(-50, -50);
+                driver.Game.SettingsEventHandler("", "CHECK_WATER", 0);
+                driver.StepUntil(() => driver.Field<float>(driver.Game, "helpAlpha") == 0, 200, 30);
+
+                // Sea beside the island, clear of the spinning logo and of the scrolling text.
+                Rectangle patch = new Rectangle(640, 380, 140, 110);
+                Color[] still = driver.Pixels(patch);
+                driver.Step(3, 100);
+                Assert.Equal(still, driver.Pixels(patch));
+
+                driver.Field<Credits>(driver.Game, "credits").Show();
+                driver.Step();
+                Color[] before = driver.Pixels(patch);
+                driver.Step(3, 100);
+                Assert.NotEqual(before, driver.Pixels(patch));
+            }
+        }
+
+        [Fact]
         public void EffectsExposeEveryParameterTheCodeSets()
         {
             using (GameDriver driver = new GameDriver())
