@@ -47,19 +47,14 @@ namespace Jewels
             bloomExtractEffect = content.Load<Effect>("bloomextract");
             bloomCombineEffect = content.Load<Effect>("bloomcombine");
             gaussianBlurEffect = content.Load<Effect>("gaussianblur");
-
-            PrepareDisplay();
         }
 
         /// <summary>
-        /// Sizes the buffers to the back buffer; called on every display change. The bloom is
-        /// worked out at half size, which also widens the blur.
+        /// Sizes the buffers to the back buffer; called on every display change, the first time
+        /// from Game.LoadContent. The bloom is worked out at half size, which also widens the blur.
         /// </summary>
         public void PrepareDisplay()
         {
-            if (spriteBatch == null)
-                return;
-
             PresentationParameters pp = GraphicsDevice.PresentationParameters;
             int width = pp.BackBufferWidth;
             int height = pp.BackBufferHeight;

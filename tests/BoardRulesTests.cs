@@ -10,7 +10,7 @@ namespace Jewels.Tests
         // A 2x2 tiling of four kinds: no line anywhere, and no swap that makes one.
         static readonly JewelTypes[] tiling = { JewelTypes.YELLOW, JewelTypes.BLUE, JewelTypes.CYAN, JewelTypes.GREEN };
 
-        static Jewel[,] Tile(GameDriver driver, Board board)
+        internal static Jewel[,] Tile(GameDriver driver, Board board)
         {
             Jewel[,] map = driver.Field<Jewel[,]>(board, "jewelMap");
             for (int y = 0; y < Board.BOARD_SIZE; y++)

@@ -89,12 +89,8 @@ namespace Jewels.Tests
             using (GameDriver driver = new GameDriver())
             {
                 Board board = driver.StartPlay();
-                Jewel[,] map = driver.Field<Jewel[,]>(board, "jewelMap");
                 // A board with no move left ends a normal game.
-                JewelTypes[] tiling = { JewelTypes.YELLOW, JewelTypes.BLUE, JewelTypes.CYAN, JewelTypes.GREEN };
-                for (int y = 0; y < Board.BOARD_SIZE; y++)
-                    for (int x = 0; x < Board.BOARD_SIZE; x++)
-                        map[x, y].Type = tiling[x % 2 + 2 * (y % 2)];
+                BoardRulesTests.Tile(driver, board);
                 driver.Game.TotalScore = 1000;
                 board.CheckForCascades();
 
