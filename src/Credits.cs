@@ -81,7 +81,7 @@ namespace Jewels {
             scrollAmount -= (float)gameTime.ElapsedGameTime.TotalSeconds * 25.0f;
 
             // The scroll runs at 25 units per second, so one full cycle from 600 down past -750
-            // takes about 54 seconds; after that it wraps to 570, just below the 600-high logical
+            // takes about 54 seconds; after that it wraps to 570, just below the 550-high logical
             // screen, so the credits re-enter from the bottom.
             if (scrollAmount < -750) {
                 scrollAmount = 570;

@@ -506,13 +506,15 @@ namespace Jewels
         /// <param name="gameTime">Provides a snapshot of timing values</param>
         protected override void Update(GameTime gameTime)
         {
+            bool printScreenWasDown = keyState.IsKeyDown(Keys.PrintScreen);
             keyState = Keyboard.GetState();
             // The keyboard is still read while inactive so keyState stays current. Everything
             // else, including audio updates, waits until the window is active again.
             if (!IsActive)
                 return;
 
-            if (keyState.IsKeyDown(Keys.PrintScreen))
+            // One screenshot per press, however long the key is held.
+            if (keyState.IsKeyDown(Keys.PrintScreen) && !printScreenWasDown)
                 SaveScreenshot();
 
             if (!messageDialog.Visible)

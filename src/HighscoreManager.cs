@@ -178,6 +178,9 @@ namespace Jewels
                 }
                 // Sorting puts 160 at index 0, which IsGoodEnough and AddEntry rely on.
                 records.Sort();
+                // The reader still holds the file open, so it is closed before Save writes over it.
+                if (null != reader)
+                    reader.Close();
                 // Save sets currentFile, so Save() and Load() without arguments still work after
                 // the fallback.
                 Save(file);

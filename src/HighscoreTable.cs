@@ -445,8 +445,10 @@ namespace Jewels
         if (scrollAmount > 1.0f)
         {
           scrollAmount = 1.0f;
-          // Only the slide-out hides the component; Enabled stays true so Update keeps running.
+          // Only the slide-out hides the component, and disables it so a click where the button
+          // was does nothing.
           Visible = false;
+          Enabled = false;
           scrolling = ScrollDirection.DONT_SCROLL;
         }
         offset.Y = MathHelper.SmoothStep(0.0f, Jewels.Game.SCREEN_H * game.SpriteScale.M22,

@@ -93,8 +93,10 @@ namespace Jewels
 			//to update it here, or you can override it completely in another real-time engine
 			movingCounter = 0.0f;
 
-			//Starting coords are the coords we start from
-			startPosition = position;
+			//Starting coords are the coords we start from; a move restarted before landing
+			//keeps the coords it first set out from
+			if (!reportedMove)
+				startPosition = position;
 
 			//Remember which way we're going
 			movingDir = dir;
@@ -104,7 +106,7 @@ namespace Jewels
 			{
 				case Direction.UP:
 					// movedSlots holds the total slots, so a move restarted before landing covers
-					// the summed distance from the current position.
+					// the summed distance from where it set out.
 					moveDirVector = new Vector2(0.0f, -(parentBoard.TileSize * movedSlots));
 					break;
 				case Direction.DOWN:
@@ -119,7 +121,7 @@ namespace Jewels
 			}			
 
 			//The target goes in the direction of moveDirVector
-			targetPosition = position + moveDirVector;			
+			targetPosition = startPosition + moveDirVector;			
 
 			//Increment board moving jewels counter - but only report once per move
 			if (reportedMove == false)

@@ -228,6 +228,7 @@ namespace Jewels
 						{
 							//Pass on event to whoever wants it...
 							closeEvent(buttons[selectedButton], selectedButton);
+							mouseLeftDown = false;
 							
 							//Cue up a little menu select
 							parentGame.PlaySound("menuselect");

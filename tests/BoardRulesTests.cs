@@ -1,3 +1,5 @@
+using System;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Jewels.Tests
@@ -55,6 +57,26 @@ namespace Jewels.Tests
                 // up three.
                 map[2, 1].Type = JewelTypes.YELLOW;
                 Assert.True(board.HowManyMovesLeft() > 0);
+            }
+        }
+
+        [Fact]
+        public void JewelPushedFurtherWhileFallingLandsOnItsSlot()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                Board board = driver.Game.PlayBoard;
+                Jewel jewel = new Jewel(board, 2, 1, JewelTypes.RED);
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                jewel.StartMoving(Direction.DOWN, 2);
+                for (int i = 0; i < 10; i++)
+                    jewel.Update(frame);
+                Assert.True(jewel.Moving);
+
+                jewel.StartMoving(Direction.DOWN, 1);
+                while (jewel.Moving)
+                    jewel.Update(frame);
+                Assert.Equal(new Vector2(2, 4) * board.TileSize, jewel.Position);
             }
         }
 

@@ -46,6 +46,26 @@ namespace Jewels.Tests
         }
 
         [Fact]
+        public void HighScoresFromTheMenuSwitchTablesOnlyUntilClosed()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                driver.StartPlay();
+                driver.Press(Keys.Escape);
+                driver.Click(MainMenuX, MainMenuY(2));
+                HighscoreTable table = driver.Field<HighscoreTable>(driver.Game, "hiscoreTable");
+                driver.StepUntil(() => table.OffsetY == 0);
+                driver.Click(400, 510);
+                Assert.Equal(HighscoreManager.HISCORE_FILES[1], driver.Game.HiscoreManager.CurrentFile);
+
+                driver.Press(Keys.Enter);
+                driver.StepUntil(() => !table.Visible);
+                driver.Click(400, 510);
+                Assert.Equal(HighscoreManager.HISCORE_FILES[1], driver.Game.HiscoreManager.CurrentFile);
+            }
+        }
+
+        [Fact]
         public void GameConstructorWritesTheDefaultSettings()
         {
             using (GameDriver driver = new GameDriver())
