@@ -33,6 +33,8 @@ namespace Microsoft.Xna.Framework.Graphics
         static BlendState openBlend;
         static Matrix openMatrix;
         static Effect currentEffect;
+        // Reused by every resolve of the same size, so a frame does not allocate a screenful.
+        static Color[] backBufferData = new Color[0];
 
         public static void Begin(this SpriteBatch spriteBatch, SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode)
         {
@@ -80,9 +82,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public static void ResolveBackBuffer(this GraphicsDevice device, ResolveTexture2D target)
         {
-            Color[] data = new Color[target.Width * target.Height];
-            device.GetBackBufferData(new Rectangle(0, 0, target.Width, target.Height), data, 0, data.Length);
-            target.SetData(data);
+            if (backBufferData.Length != target.Width * target.Height)
+                backBufferData = new Color[target.Width * target.Height];
+            device.GetBackBufferData(new Rectangle(0, 0, target.Width, target.Height), backBufferData, 0, backBufferData.Length);
+            target.SetData(backBufferData);
         }
 
         public static void Save(this Texture2D texture, string fileName, ImageFileFormat format)
