@@ -875,11 +875,11 @@ namespace Jewels
                     // make a swap when he tries to, but not have it bright red into his screen.
                     if ( IsLegalSwap() )
                     {
-                        fadeColor = new Color( new Vector4( 0.3f, 1.0f, 0.3f, (0.5f - (float)Math.Sin((double)swapAlpha) * 0.5f) * 0.5f) );
+                        fadeColor = new Color( new Vector4( 0.3f, 1.0f, 0.3f, (0.5f - (float)Math.Sin(swapAlpha) * 0.5f) * 0.5f) );
                     }
                     else
                     {
-                        fadeColor = new Color( new Vector4( 1.0f, 0.3f, 0.3f, (0.5f - (float)Math.Sin((double)swapAlpha) * 0.5f) * 0.5f) );
+                        fadeColor = new Color( new Vector4( 1.0f, 0.3f, 0.3f, (0.5f - (float)Math.Sin(swapAlpha) * 0.5f) * 0.5f) );
                     }
 
                     spriteBatch.Draw( selectionTexture, 
@@ -917,7 +917,7 @@ namespace Jewels
             // Pulse the hilight-- using sine wave and changing alpha values.
             if ( hilightedJewel != null && showRegularGame)
             {
-                hilightPulse = (float)Math.Sin((double)hilightAlpha);
+                hilightPulse = (float)Math.Sin(hilightAlpha);
 
                 spriteBatch.Begin( SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, spriteScale );
                 hilightedJewel.Draw( spriteBatch, new Color( new Vector4( 1.0f, 1.0f, 1.0f, 0.50f + ( hilightPulse * 0.25f ) ) ), jewelSetHilight, false );
@@ -931,11 +931,11 @@ namespace Jewels
             {
                 // In normal mode the bar shows removedJewelsCounter over nextLevelLimit. Otherwise
                 // it shows time over the 60 s maximum. Both are scaled to the bar texture width.
-                barLength = (int)( ( (float)removedJewelsCounter / (float)nextLevelLimit ) * (bonusBarTexture.Width - 1) );
+                barLength = (int)( ( removedJewelsCounter / nextLevelLimit ) * (bonusBarTexture.Width - 1) );
             }
             else
             {
-                barLength = (int)( ((float)timeLeftCounter / maxTimeLeft) * (bonusBarTexture.Width -1) );
+                barLength = (int)( (timeLeftCounter / maxTimeLeft) * (bonusBarTexture.Width -1) );
             }
 
             // The frame and "meter" are 24 pixels high.

@@ -128,7 +128,7 @@ namespace Jewels {
             spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None, TempSpriteScale);
             // The logo is rocked by up to ±45 degrees and scaled between 0.5 and 1.0 around its
             // centre; the second phase runs 1.3 times faster so rotation and pulse drift apart.
-            spriteBatch.Draw(game.LogoTexture, new Vector2(400, 137), null, new Color(255, 255, 255, 32), (MathHelper.PiOver4) * (float)Math.Cos(logoSpinAmount[0] * 0.75f), new Vector2((float)(game.LogoTexture.Width / 2), (float)(game.LogoTexture.Height / 2)), 0.75f + (float)Math.Sin(logoSpinAmount[1]) * 0.25f, SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(game.LogoTexture, new Vector2(400, 137), null, new Color(255, 255, 255, 32), (MathHelper.PiOver4) * (float)Math.Cos(logoSpinAmount[0] * 0.75f), new Vector2(game.LogoTexture.Width / 2, game.LogoTexture.Height / 2), 0.75f + (float)Math.Sin(logoSpinAmount[1]) * 0.25f, SpriteEffects.None, 0.0f);
             spriteBatch.End();
 
             // draw blur
@@ -149,8 +149,8 @@ namespace Jewels {
             // Text uses the game's sprite scale so the fixed 800x600 layout, centred on x = 400,
             // fits the actual viewport.
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, TempSpriteScale);
-            spriteBatch.Draw(game.LogoTexture, new Vector2((float)(400 - (game.LogoTexture.Width / 2)), (float)(0) + scrollAmount), Color.White);
-            spriteBatch.Draw(telroVexLogo, new Vector2((float)(400 - (telroVexLogo.Width / 2)), (float)(370) + scrollAmount), Color.White);
+            spriteBatch.Draw(game.LogoTexture, new Vector2(400 - (game.LogoTexture.Width / 2), scrollAmount), Color.White);
+            spriteBatch.Draw(telroVexLogo, new Vector2(400 - (telroVexLogo.Width / 2), 370 + scrollAmount), Color.White);
 
             // draw text
             SpriteFont font = game.NormalFont;

@@ -710,7 +710,7 @@ namespace Jewels
             // The logo alpha rises on the title screen and falls elsewhere, at 0.75 per second.
             // That is about 1.3 seconds for a full fade, clamped to 0..1.
             logoAnim = MathHelper.Clamp(logoAnim + (float)gameTime.ElapsedGameTime.TotalSeconds *
-              ((int)gameState == (int)GameState.STATE_TITLESCREEN ? 0.75f : -0.75f), 0, 1);
+              (gameState == GameState.STATE_TITLESCREEN ? 0.75f : -0.75f), 0, 1);
 
             logoMovement += gameTime.ElapsedGameTime.TotalSeconds * 4;
 

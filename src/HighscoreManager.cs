@@ -174,7 +174,7 @@ namespace Jewels
                     // Default scores are 10, 20 … 160. The level is 1 + i/4, giving 1 to 4, and
                     // jewels removed are 20 to 320. The chain is random in 1–5 because Next's
                     // upper bound is exclusive.
-                    records.Add(new HighscoreRecord("JEWELS", (i + 1) * 10, 1 + (int)((float)i * 0.25f), (i + 1) * 20, rand.Next(1, 6)));
+                    records.Add(new HighscoreRecord("JEWELS", (i + 1) * 10, 1 + (int)(i * 0.25f), (i + 1) * 20, rand.Next(1, 6)));
                 }
                 // Sorting puts 160 at index 0, which IsGoodEnough and AddEntry rely on.
                 records.Sort();

@@ -351,10 +351,10 @@ namespace Jewels
             // Converts screen pixels into the table's base coordinates by removing the sprite
             // matrix translation and scale, so buttonRect can be tested in the same space it is
             // drawn in.
-            float mouseX = ((float)currentState.X - game.SpriteScale.Translation.X) /
+            float mouseX = (currentState.X - game.SpriteScale.Translation.X) /
               game.SpriteScale.M11;
             currentState = Mouse.GetState();
-            float mouseY = ((float)currentState.Y - game.SpriteScale.Translation.Y) /
+            float mouseY = (currentState.Y - game.SpriteScale.Translation.Y) /
               game.SpriteScale.M22;
 
             if (mouseX >= buttonRect.X &&
@@ -612,9 +612,9 @@ namespace Jewels
         // The name box uses only the letterbox translation, without offset.Y, so it stays still
         // while the table slides.
         if (game.IsLetterBoxed == Jewels.Game.LetterBox.VERTICAL)
-          scale.Translation = new Vector3(0, (float)game.LetterBoxSize, 0.0f);
+          scale.Translation = new Vector3(0, game.LetterBoxSize, 0.0f);
         else
-          scale.Translation = new Vector3((float)game.LetterBoxSize, 0, 0.0f);
+          scale.Translation = new Vector3(game.LetterBoxSize, 0, 0.0f);
         spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
           SpriteSortMode.Deferred, SaveStateMode.None, scale);
         String text = "You've made a new High Score, Congratulations!";

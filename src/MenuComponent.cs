@@ -136,8 +136,8 @@ namespace Jewels
             // 2, screen X 300 maps to 100.
             Matrix scale = game.SpriteScale;
             MouseState mouseState = Mouse.GetState();
-            float x = ((float)mouseState.X - scale.Translation.X) / scale.M11;
-            float y = ((float)mouseState.Y - scale.Translation.Y) / scale.M22;
+            float x = (mouseState.X - scale.Translation.X) / scale.M11;
+            float y = (mouseState.Y - scale.Translation.Y) / scale.M22;
             Vector2 mousePos = new Vector2(x,y);
 
             // A click counts on release after press, so holding the button down fires it only

@@ -72,7 +72,7 @@ namespace Jewels
             float value = MathHelper.Clamp(currentValue, minValue, maxValue);
             // The value is clamped first, so an out-of-range currentValue cannot make the thumb
             // wider than the bar.
-            float percent = (float)(value - minValue) / (float)(maxValue - minValue);
+            float percent = (value - minValue) / (maxValue - minValue);
 
             // The thumb strip sits directly below the 23-pixel-high bar in the options texture.
             // Its width is cut to the fill fraction before both are scaled by 1.5.
