@@ -268,7 +268,7 @@ namespace Jewels
             boardTexture = content.Load<Texture2D>( "board" );
             // The board texture covers 8 tiles, so its width sets the tile size used for layout
             // and mouse picking.
-            tileSize = boardTexture.Width / 8;
+            tileSize = boardTexture.Width / BOARD_SIZE;
 
             jewelSet = content.Load<Texture2D>( "jewels" );
             jewelSetHilight = content.Load<Texture2D>( "jewels_hilight" );
@@ -1322,13 +1322,13 @@ namespace Jewels
             {
                 int jx, jy;
 
-                jx = rand.Next( 8 );
-                jy = rand.Next( 8 );
+                jx = rand.Next( BOARD_SIZE );
+                jy = rand.Next( BOARD_SIZE );
 
                 while ( !IsJewelAt( jx, jy ) )
                 {
-                    jx = rand.Next( 8 );
-                    jy = rand.Next( 8 );
+                    jx = rand.Next( BOARD_SIZE );
+                    jy = rand.Next( BOARD_SIZE );
                 }
 
                 Jewel j = jewelMap[ jx, jy ];

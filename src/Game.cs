@@ -371,8 +371,8 @@ namespace Jewels
                 if (newHeight > ViewportHeight)
                     newHeight = ViewportHeight;
 
-                float newWidthScale = ViewportWidth / 800.0f;
-                float newHeightScale = newHeight / 550.0f;
+                float newWidthScale = ViewportWidth / (float)SCREEN_W;
+                float newHeightScale = newHeight / SCREEN_H;
 
                 boxSize = (int)(ViewportHeight - newHeight) / 2;
 
@@ -391,8 +391,8 @@ namespace Jewels
                 if (newWidth > ViewportWidth)
                     newWidth = ViewportWidth;
 
-                float newWidthScale = newWidth / 800.0f;
-                float newHeightScale = ViewportHeight / 550.0f;
+                float newWidthScale = newWidth / SCREEN_W;
+                float newHeightScale = ViewportHeight / (float)SCREEN_H;
 
                 boxSize = (int)(ViewportWidth - newWidth) / 2;
 

@@ -514,7 +514,7 @@ namespace Jewels
             "Bonus     Jewels             Score",
             new Vector2(555, 40), new Color(128, 128, 128));
 
-          for (count = 0; count < 16; count++)
+          for (count = 0; count < HighscoreManager.NUMBER_OF_RECORDS; count++)
           {
             HighscoreRecord record = game.HiscoreManager.records[count];
             // draw record
@@ -545,7 +545,7 @@ namespace Jewels
               new Color(255, 255, 255, 64));
 
             // draw name
-            byte colorComponent = (byte)(255 - ((float)count / 16 * 128));
+            byte colorComponent = (byte)(255 - ((float)count / HighscoreManager.NUMBER_OF_RECORDS * 128));
             Color borderColor2 = new Color(colorComponent, colorComponent,
               colorComponent);
 

@@ -111,8 +111,8 @@ namespace Jewels
 			{
 				// Centres in a fixed 800x550 virtual space, matching the scaled sprite batch
 				// rather than the real window size.
-				dialogRect.X = (800 / 2) - (dialogRect.Width / 2);
-				dialogRect.Y = (550 / 2) - (dialogRect.Height / 2);
+				dialogRect.X = (Jewels.Game.SCREEN_W / 2) - (dialogRect.Width / 2);
+				dialogRect.Y = (Jewels.Game.SCREEN_H / 2) - (dialogRect.Height / 2);
 			}
 		}
 
