@@ -161,7 +161,7 @@ namespace Jewels
                     records.Add(new HighscoreRecord(name, score, level, jewels, chain));
                 }
             }
-            catch (Exception reason)
+            catch (Exception)
             {
                 Console.WriteLine("Cannot load the highscores from '"+file+"'!");
                 // Could not read the file, create default records and save them to the file:

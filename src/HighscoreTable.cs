@@ -353,7 +353,6 @@ namespace Jewels
             // drawn in.
             float mouseX = (currentState.X - game.SpriteScale.Translation.X) /
               game.SpriteScale.M11;
-            currentState = Mouse.GetState();
             float mouseY = (currentState.Y - game.SpriteScale.Translation.Y) /
               game.SpriteScale.M22;
 

@@ -127,13 +127,13 @@ namespace Jewels
 		/// Replaces all buttons; an empty array leaves a dialog with no buttons and a zero total
 		/// width.
 		/// </summary>
-		public void SetButtons(string[] butts)
+		public void SetButtons(string[] buttonTitles)
 		{
 			//Clear our previous buttons
 			buttons.Clear();
 
 			//Setup our buttons
-			foreach (string str in butts)
+			foreach (string str in buttonTitles)
 				buttons.Add(str);
 
 			// Widths depend on the font, so buttons must be set after NormalFont is loaded and
@@ -183,8 +183,7 @@ namespace Jewels
 			xx = (ms.X - scaleMat.Translation.X) / scaleMat.M11;
 
 
-			MouseState ms2 = Mouse.GetState();
-			yy = (ms2.Y - scaleMat.Translation.Y) / scaleMat.M22;
+			yy = (ms.Y - scaleMat.Translation.Y) / scaleMat.M22;
 				
 
 			//Unselect all buttons
