@@ -71,9 +71,14 @@ namespace Jewels.Tests
                     counter = component as FrameRateCounter ?? counter;
                 Assert.NotNull(counter);
 
+                // The start-up second is slow and machine-bound, so the second window is checked:
+                // its rate must equal the frames drawn in it. StepUntil checks once per frame it
+                // runs and twice at the end, and the window also holds the frame run by Step.
                 driver.StepUntil(() => driver.Field<int>(counter, "frameRate") > 0, 200, 20);
-                int frames = driver.Field<int>(counter, "frameRate");
-                Assert.InRange(frames, 10, 51);
+                driver.Step(1, 20);
+                int checks = 0;
+                driver.StepUntil(() => { checks++; return driver.Field<int>(counter, "frameCounter") == 1; }, 200, 20);
+                Assert.Equal(checks - 1, driver.Field<int>(counter, "frameRate"));
             }
         }
 
