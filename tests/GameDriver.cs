@@ -84,11 +84,12 @@ namespace Jewels.Tests
             return board;
         }
 
-        /// <summary>Holds a key for a few frames, then lets it go for a few.</summary>
+        /// <summary>Holds a key for one frame, then lets it go for a few. The game has no fixed
+        /// time step, so on a slow machine a longer hold would outlast the typing repeat delay.</summary>
         public void Press(Keys key)
         {
             keys.Add(key);
-            Step(3, 10);
+            Step(1, 10);
             keys.Remove(key);
             Step(3, 10);
         }
